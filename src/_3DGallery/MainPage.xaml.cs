@@ -188,6 +188,8 @@ namespace _3DGallery
                         }
                     }
                 }
+                // Closing the reader also closes the remote stream under it.
+                reader.Close();
 
                 if ((ignoredFiles > 0) & (online == true))
                     linkClassic.NavigateUri =
@@ -239,12 +241,12 @@ namespace _3DGallery
             // first, so mat1 always shows the outgoing image.
             if (!(this.transitionComplete)) this.completeTransition();
 
-            this.fileName.Text = (this.lbThumbs.SelectedItem as Thumbnail).Text;
-
             ListBox lb = this.lbThumbs;
 
             Thumbnail selectedThumb = lb.SelectedItem as Thumbnail;
+            // A ctrl-click on the selected thumbnail clears the selection; the plane stays as it is.
             if (selectedThumb == null) return;
+            this.fileName.Text = selectedThumb.Text;
             Image im = ((this.Resources["mat2"] as DiffuseMaterial).Brush as VisualBrush).Visual
                        as Grid
                        == null
@@ -269,6 +271,8 @@ namespace _3DGallery
             // first copies mat2 to mat1.
             this.transitionComplete = false;
 
+            // Removed first, so the handler is added once however many selections are made.
+            sb.Completed -= new EventHandler(sb_Completed);
             sb.Completed += new EventHandler(sb_Completed);
             sb.Begin();
         }
@@ -346,9 +350,9 @@ namespace _3DGallery
             else
             {
                 string uri = (this.lbThumbs.SelectedItem as Thumbnail).ThumbnailUri.AbsoluteUri;
-                // Drops the 8 characters "%3Fw=600" that Page_Loaded appended, then asks the
-                // server for the file itself.
-                uri = uri.Substring(0, uri.Length - 8);
+                // Drops the 8 characters "%3Fw=600" that Page_Loaded appended when online, then asks
+                // the server for the file itself.
+                if (this.online) uri = uri.Substring(0, uri.Length - 8);
                 Uri u = new Uri(uri + "?mode=download");
 
                 // The WebBrowser is created on the first download. It first loads a blank
@@ -392,6 +396,7 @@ namespace _3DGallery
             Storyboard s = (Storyboard)this.myEllipse.Resources["ani"];
             s.Pause(this.myEllipse);
             pnl.Visibility = Visibility.Visible;
+            (this.pnl.Resources["sbPnl"] as Storyboard).Completed -= new EventHandler(openPanel_Completed);
             (this.pnl.Resources["sbPnl"] as Storyboard).Completed += new EventHandler(openPanel_Completed);
             (this.pnl.Resources["sbPnl"] as Storyboard).Begin();
         }
@@ -405,12 +410,15 @@ namespace _3DGallery
         private void closePanel()
         {
 
+            (this.pnl.Resources["sbPnlOut"] as Storyboard).Completed -= new EventHandler(closePanel_Completed);
             (this.pnl.Resources["sbPnlOut"] as Storyboard).Completed += new EventHandler(closePanel_Completed);
             (this.pnl.Resources["sbPnlOut"] as Storyboard).Begin();
         }
 
         private void closePanelUpload()
         {
+            (this.uploadPnl.Resources["sbUploadPnlOut"] as Storyboard).Completed
+                -= new EventHandler(closePanelUpload_Completed);
             (this.uploadPnl.Resources["sbUploadPnlOut"] as Storyboard).Completed
                 += new EventHandler(closePanelUpload_Completed);
             (this.uploadPnl.Resources["sbUploadPnlOut"] as Storyboard).Begin();
@@ -595,6 +603,7 @@ namespace _3DGallery
                 // FilterIndex is 1-based, so 3 selects "All Files".
                 openFileDialog1.FilterIndex = 3;
 
+                Stream[] fileStream = null;
                 try
                 {
                     if (openFileDialog1.ShowDialog() == true)
@@ -602,7 +611,7 @@ namespace _3DGallery
                         // Set before the thread starts, so a second click cannot begin another
                         // upload.
                         uploading = true;
-                        Stream[] fileStream = openFileDialog1.OpenFiles();
+                        fileStream = openFileDialog1.OpenFiles();
 
                         Thread thr;
 
@@ -657,8 +666,12 @@ namespace _3DGallery
                         thr.Start();
                     }
                 }
-                catch (OutOfMemoryException ex)
+                catch (Exception ex)
                 {
+                    // A file that can't be opened or a preview that can't be decoded: no upload
+                    // started, so the streams are closed and the button may start another.
+                    uploading = false;
+                    if (fileStream != null) foreach (Stream s in fileStream) s.Close();
                     showMessage("Error", ex.ToString());
                 }
             }
@@ -672,6 +685,7 @@ namespace _3DGallery
             Storyboard s = (Storyboard)this.myEllipse.Resources["ani"];
             s.Pause(this.myEllipse);
             uploadPnl.Visibility = Visibility.Visible;
+            (this.uploadPnl.Resources["sbUploadPnl"] as Storyboard).Completed -= new EventHandler(openPanel_Completed);
             (this.uploadPnl.Resources["sbUploadPnl"] as Storyboard).Completed += new EventHandler(openPanel_Completed);
             (this.uploadPnl.Resources["sbUploadPnl"] as Storyboard).Begin();
         }
