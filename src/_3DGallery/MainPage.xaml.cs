@@ -123,7 +123,7 @@ namespace _3DGallery
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 online = false;
             }
@@ -241,9 +241,7 @@ namespace _3DGallery
             // first, so mat1 always shows the outgoing image.
             if (!(this.transitionComplete)) this.completeTransition();
 
-            ListBox lb = this.lbThumbs;
-
-            Thumbnail selectedThumb = lb.SelectedItem as Thumbnail;
+            Thumbnail selectedThumb = this.lbThumbs.SelectedItem as Thumbnail;
             // A ctrl-click on the selected thumbnail clears the selection; the plane stays as it is.
             if (selectedThumb == null) return;
             this.fileName.Text = selectedThumb.Text;
@@ -253,10 +251,6 @@ namespace _3DGallery
                            ? null
                            : (((this.Resources["mat2"] as DiffuseMaterial).Brush as VisualBrush).Visual
                               as Grid).Children[0] as Image;
-
-            Image im2 = ((this.Resources["mat1"] as DiffuseMaterial).Brush as VisualBrush).Visual is Grid
-                       ? (((this.Resources["mat1"] as DiffuseMaterial).Brush as VisualBrush).Visual
-                              as Grid).Children[0] as Image : null;
 
             // When the thumbnail's bitmap is not loaded yet, the face is cleared and switchTo is
             // set on the thumbnail instead.
@@ -626,7 +620,6 @@ namespace _3DGallery
                         System.Windows.Controls.TextBlock progressTitle = pnlUploadStack.FindName("title") as
                                                                           System.Windows.Controls.TextBlock;
                         progressTitle.Text = "Upload in progress ...";
-                        ListBox lb = pnlUploadStack.FindName("lbThumbsUp") as ListBox;
                         Button btn = pnlUploadStack.FindName("btnHide") as Button;
                         btn.Content = "Hide";
                         btn = pnlUploadStack.FindName("btnCancel") as Button;
@@ -718,8 +711,6 @@ namespace _3DGallery
             ((((this.Resources["mat1"] as DiffuseMaterial).Brush as VisualBrush).Visual as Grid)).Width = 100 * w;
             ((((this.Resources["mat1"] as DiffuseMaterial).Brush as VisualBrush).Visual as Grid)).Height = 100 * h;
 
-            MeshGeometry3D m = plane3d;
-
             // With no TriangleIndices, positions are read three at a time: two counterclockwise
             // triangles that face +z. The shared corners are repeated for that reason.
             Point3DCollection p = new Point3DCollection();
@@ -730,7 +721,7 @@ namespace _3DGallery
             p.Add(new Point3D(1 * w, 1 * h, 0));
             p.Add(new Point3D(-1 * w, 1 * h, 0));
             p.Add(new Point3D(-1 * w, -1 * h, 0));
-            m.Positions = p;
+            this.plane3d.Positions = p;
         }
 
         #endregion
