@@ -146,7 +146,7 @@ namespace _3DGallery
                 if (getParams.ContainsKey("path")) path = getParams["path"].TrimEnd('/');
 
                 ObjectDataProvider odp = this.Resources["thumbnails"] as ObjectDataProvider;
-                ThumbnailCollection bc = odp.Data as ThumbnailCollection;
+                ThumbnailCollection thumbnails = odp.Data as ThumbnailCollection;
 
                 // siteoforigin resolves against the server the application was launched from. The
                 // folder listing comes back as XML under /xml/.
@@ -178,7 +178,7 @@ namespace _3DGallery
                                 + (this.online ? "%3Fw=600" : "");
                             Thumbnail th = new Thumbnail(new Uri(targetUri, UriKind.Absolute), imgLoader);
                             th.Text = fileName;
-                            bc.Add(th);
+                            thumbnails.Add(th);
                         }
                         else
                         {
@@ -431,9 +431,9 @@ namespace _3DGallery
             if (!this.uploading)
             {
                 ObjectDataProvider odp = this.Resources["thumbnailsUp"] as ObjectDataProvider;
-                ThumbnailUpCollection bc = odp.Data as ThumbnailUpCollection;
+                ThumbnailUpCollection thumbnailsUp = odp.Data as ThumbnailUpCollection;
                 
-                bc.Clear();
+                thumbnailsUp.Clear();
             }
         }
 
@@ -527,27 +527,27 @@ namespace _3DGallery
         /// </summary>
         public void setProgressUpload(string filename, int percent)
         {
-            setPU d1 = new setPU((f, pct) =>
+            setPU updateProgress = new setPU((f, pct) =>
             {
                 ObjectDataProvider odp = this.Resources["thumbnailsUp"] as ObjectDataProvider;
-                ThumbnailUpCollection bc = odp.Data as ThumbnailUpCollection;
+                ThumbnailUpCollection thumbnailsUp = odp.Data as ThumbnailUpCollection;
                 if (f != null)
                 {
-                    for (int i = 0; i < bc.Count; i++)
+                    for (int i = 0; i < thumbnailsUp.Count; i++)
                     {
                         // Only the first row with that name is updated, because the loop returns
                         // after it.
-                        if (bc[i].Text == filename)
+                        if (thumbnailsUp[i].Text == filename)
                         {
-                            if (pct != -1) bc[i].Percent = pct;
-                            else bc[i].Percent = 0;
+                            if (pct != -1) thumbnailsUp[i].Percent = pct;
+                            else thumbnailsUp[i].Percent = 0;
 
                             StackPanel pnlUploadStack = uploadPnl.Resources["pnlUploadStack"] as StackPanel;
                             ListBox lb = pnlUploadStack.FindName("lbThumbsUp") as ListBox;
-                            if (pct == 0) bc[i].Status = "Preparing ...";
-                            else if (pct == -1) bc[i].Status = "Uploaded";
-                            else bc[i].Status = "Uploading ...";
-                            lb.ScrollIntoView(bc[i]);
+                            if (pct == 0) thumbnailsUp[i].Status = "Preparing ...";
+                            else if (pct == -1) thumbnailsUp[i].Status = "Uploaded";
+                            else thumbnailsUp[i].Status = "Uploading ...";
+                            lb.ScrollIntoView(thumbnailsUp[i]);
 
                             return;
                         }
@@ -568,25 +568,25 @@ namespace _3DGallery
                             Button btn = pnlUploadStack.FindName("btnCancel") as Button;
                             btn.IsEnabled = false;
                         }
-                        else bc.Clear();
+                        else thumbnailsUp.Clear();
                     }
                     else progressBar.Value = pct;
                 }
 
             });
             // Invoke runs the update on the UI thread and blocks the caller until it has finished.
-            this.Dispatcher.Invoke(d1, new object[] { filename, percent });
+            this.Dispatcher.Invoke(updateProgress, new object[] { filename, percent });
         }
 
         private void btnUpload_Click(object sender, RoutedEventArgs e)
         {
             ObjectDataProvider odp = this.Resources["thumbnailsUp"] as ObjectDataProvider;
-            ThumbnailUpCollection bc = odp.Data as ThumbnailUpCollection;
+            ThumbnailUpCollection thumbnailsUp = odp.Data as ThumbnailUpCollection;
             // While an upload runs, the button only reopens its panel.
             if (uploading) showUploadPanel();
             else
             {
-                bc.Clear();
+                thumbnailsUp.Clear();
 
                 OpenFileDialog openFileDialog1 = new OpenFileDialog();
 
@@ -651,7 +651,7 @@ namespace _3DGallery
                             // Rounded up to whole KB, in float: 1,500 bytes gives 1.46, shown as
                             // "2 KB".
                             th.Size = Math.Ceiling(fileStream[i].Length / 1024.0F) + " KB";
-                            bc.Add(th);
+                            thumbnailsUp.Add(th);
                         }
                         // The rows exist before the thread starts, so the first progress calls
                         // find them by name.
